@@ -1,0 +1,11 @@
+namespace MetroProject
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            using (var game = new Metronome())
+                game.Run();
+        }
+    }
+}

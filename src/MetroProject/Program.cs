@@ -5,7 +5,10 @@ namespace MetroProject
         static void Main(string[] args)
         {
             using (var game = new Metronome())
+            {
+                game.Components.Add(new VirtualGamePad(game));
                 game.Run();
+            }
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         public static SignedInGamerCollection SignedInGamers { get; } = new SignedInGamerCollection();
 
-        public string Gamertag { get; internal set; }
+        public string Gamertag { get; }
     }
 
     public class SignedInGamer : Gamer

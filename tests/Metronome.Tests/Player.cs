@@ -31,6 +31,7 @@ namespace MetroProject.Tests
         readonly Queue<Func<bool>> steps = new Queue<Func<bool>>();
         readonly Stopwatch clock = new Stopwatch();
         readonly Metronome game;
+        bool timedOut;
 
         public Action EachUpdate = delegate { };
 
@@ -117,7 +118,7 @@ namespace MetroProject.Tests
             }
             // MonoGame shuts its sound down with a game but starts it once a process: mark it unstarted for the next game
             typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
-            Assert.True(clock.Elapsed < TimeSpan.FromMinutes(2), "timed out at step " + steps.Count + " from the end, in " + State);
+            Assert.False(timedOut, "timed out at step " + steps.Count + " from the end, in " + State);
         }
 
         public override void Update(GameTime gameTime)
@@ -127,7 +128,8 @@ namespace MetroProject.Tests
 
         public override void Draw(GameTime gameTime)
         {
-            if (steps.Count == 0 || clock.Elapsed > TimeSpan.FromMinutes(2))
+            timedOut = clock.Elapsed > TimeSpan.FromMinutes(2);
+            if (steps.Count == 0 || timedOut)
             {
                 Game.Exit();
             }

@@ -558,7 +558,7 @@ namespace MetroProject
         void metroFlip(GameTime gt)
         {
             // Calculate how many seconds have passed since last frame
-            float elapsed = (float)gt.ElapsedGameTime.Milliseconds * 0.001f;
+            float elapsed = gt.ElapsedGameTime.Milliseconds * 0.001f;
 
             float calculateIndexToUpdateTheMetronome = userBPM / ((metroFPS - elapsed) * 4);
 
@@ -591,7 +591,7 @@ namespace MetroProject
 
         private void bpmTick(int bpm, GameTime gameTime)
         {
-            metroTick += 1 + ((float)gameTime.ElapsedGameTime.Milliseconds * 0.001f);
+            metroTick += 1 + (gameTime.ElapsedGameTime.Milliseconds * 0.001f);
             float oneBeat = (60 / (float)bpm) * 60;
             if (metroTick >= oneBeat)
             {
@@ -602,7 +602,7 @@ namespace MetroProject
         Vector2 getSoundIndexes(GameTime gt)
         {
             //stupid hack, need to be able to find the int indexes of when te textures should change
-            float elapsed = (float)gt.ElapsedGameTime.Milliseconds * 0.001f;
+            float elapsed = gt.ElapsedGameTime.Milliseconds * 0.001f;
 
             float calculateIndexToUpdateTheMetronome = userBPM / ((metroFPS - elapsed) * 2);
 
@@ -748,11 +748,11 @@ namespace MetroProject
             
             if (Guide.IsTrialMode)
             {
-              spriteBatch.Draw(exitTextureTrial, viewportRect, Color.White); ;
+              spriteBatch.Draw(exitTextureTrial, viewportRect, Color.White);
             }
             else
             {
-               spriteBatch.Draw(exitTexture, viewportRect, Color.White); ;
+               spriteBatch.Draw(exitTexture, viewportRect, Color.White);
             }
         }
 

@@ -529,20 +529,20 @@ namespace MetroProject
                 bpmString = "0"+bpmString;
             }
 
-            char[] myNumbers = bpmString.ToCharArray();
+            char[] bpmDigits = bpmString.ToCharArray();
 
             for (int i = 0; i <= 2; i++)
             {
                 switch (i)
                 {
                     case 0:
-                        numberTexture1 = getTextureForNumber(Convert.ToInt32(myNumbers[i].ToString()));
+                        numberTexture1 = getTextureForNumber(Convert.ToInt32(bpmDigits[i].ToString()));
                         break;
                     case 1:
-                        numberTexture2 = getTextureForNumber(Convert.ToInt32(myNumbers[i].ToString()));
+                        numberTexture2 = getTextureForNumber(Convert.ToInt32(bpmDigits[i].ToString()));
                         break;
                     case 2:
-                        numberTexture3 = getTextureForNumber(Convert.ToInt32(myNumbers[i].ToString()));
+                        numberTexture3 = getTextureForNumber(Convert.ToInt32(bpmDigits[i].ToString()));
                         break;
                     default:
                         break;

@@ -522,9 +522,7 @@ namespace MetroProject
         void setupHUD(Color c)
         {
             string bpmString = userBPM.ToString();
-            int lenString = bpmString.Length;
-
-            if (lenString < 3)
+            if (bpmString.Length < 3)
             {
                 bpmString = "0"+bpmString;
             }
@@ -780,8 +778,7 @@ namespace MetroProject
 
 
             spriteBatch.Draw(titleTexture, viewportRect, Color.White);
-            Color myColor2 = new Color(1, 1, 1, startAlpha);
-            spriteBatch.Draw(startTexture, viewportRect, myColor2);
+            spriteBatch.Draw(startTexture, viewportRect, new Color(1, 1, 1, startAlpha));
         }
 
         void drawGame()
